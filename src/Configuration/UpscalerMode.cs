@@ -1,0 +1,8 @@
+namespace LethalGraphics.Configuration
+{
+    public enum UpscalerMode
+    {
+        Off,
+        FSR2
+    }
+}

@@ -1,0 +1,11 @@
+namespace LethalGraphics.Configuration
+{
+    public enum UpscalerQuality
+    {
+        NativeAA,
+        Quality,
+        Balanced,
+        Performance,
+        UltraPerformance
+    }
+}

@@ -1,0 +1,184 @@
+using System.Linq;
+using LethalGraphics.Configuration;
+using LethalGraphics.Example;
+using LethalGraphics.Lighting;
+using LethalGraphics.Lighting.Patches;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.HighDefinition;
+using Xunit;
+
+namespace LethalGraphics.Tests
+{
+    public class LightingTests : SessionTest
+    {
+        private static T Component<T>() where T : VolumeComponent =>
+            LightingManager.Instance.GetComponent<Volume>().sharedProfile.components.OfType<T>().Single();
+
+        [Fact]
+        public void RoundStartBuildsOneGlobalVolumeThatTheMenuHides()
+        {
+            Set(ModConfig.GIBounceCount, 0);
+            Set(ModConfig.ShadowSampleCount, 64);
+            Round round = StartRound();
+            RenderSettings.ambientIntensity = 1f;
+            GameHost.RunFrames(1);
+
+            Volume volume = Object.FindObjectsOfType<Volume>(true).Single();
+            Assert.True(volume.isGlobal);
+            Assert.Equal(50f, volume.priority);
+            Assert.Equal(15, volume.sharedProfile.components.Count);
+            Assert.Equal(ModConfig.EnableGlobalIllumination.Value, Component<GlobalIllumination>().enable.value);
+            Assert.Equal(1, Component<GlobalIllumination>().bounceCount.value);
+            Assert.Equal(ModConfig.IndirectDiffuseMultiplier.Value, Component<IndirectLightingController>().indirectDiffuseLightingMultiplier.value);
+            Assert.Equal(ModConfig.AOIntensity.Value, Component<ScreenSpaceAmbientOcclusion>().intensity.value);
+            Assert.Equal(32, Component<ContactShadows>().sampleCount);
+            Assert.Equal(TonemappingMode.Neutral, Component<Tonemapping>().mode.value);
+            Assert.True(Component<SplitToning>().shadows.overrideState);
+            Assert.Equal(ExposureMode.Automatic, Component<Exposure>().mode.value);
+            Assert.Equal(ModConfig.ContrastAmount.Value, Component<ColorAdjustments>().contrast.value);
+            Assert.Equal(ModConfig.BloomThreshold.Value, Component<Bloom>().threshold.value);
+            Assert.Equal(ModConfig.VignetteIntensity.Value, Component<Vignette>().intensity.value);
+            Assert.Equal(ModConfig.FilmGrainResponse.Value, Component<FilmGrain>().response.value);
+            Assert.Equal(4, Component<ChromaticAberration>().maxSamples);
+            Assert.Equal(ModConfig.LensDistortionScale.Value, Component<LensDistortion>().scale.value);
+            Assert.Equal(ModConfig.SSRRayIterations.Value, Component<ScreenSpaceReflection>().rayMaxIterations);
+            Assert.Equal(ModConfig.AmbientProbeDimmer.Value, Component<Fog>().globalLightProbeDimmer.value);
+            Assert.Equal(ModConfig.AmbientProbeDimmer.Value, RenderSettings.ambientIntensity);
+
+            GameHost.EndRound(round);
+            MenuManager menu = GameHost.LoadMainMenu();
+            Undo(() => Object.Destroy(menu.gameObject));
+            Assert.False(volume.gameObject.activeSelf);
+            StartRound();
+            Assert.True(volume.gameObject.activeSelf);
+            Assert.Same(volume, Object.FindObjectsOfType<Volume>(true).Single());
+        }
+
+        [Fact]
+        public void WeatherLightingAppliesOncePerWeatherAndPlanet()
+        {
+            Round round = StartRound("Weather Test", LevelWeatherType.Stormy, frames: 30);
+
+            ColorAdjustments color = Component<ColorAdjustments>();
+            ScreenSpaceReflection ssr = Component<ScreenSpaceReflection>();
+            Assert.Equal(ModConfig.ExposureCompensation.Value - 0.5f, color.postExposure.value, 5);
+            Assert.Equal(ModConfig.SaturationAmount.Value - 0.7f, color.saturation.value, 5);
+            Assert.Equal(0.45f, Component<Fog>().anisotropy.value);
+            Assert.Equal(ModConfig.WetSurfaceMinSmoothness.Value, ssr.minSmoothness);
+            Assert.Equal(ModConfig.SSRRayLength.Value * ModConfig.WetSurfaceRayLengthMultiplier.Value, ssr.rayLength, 4);
+
+            color.postExposure.Override(5f);
+            GameHost.RunFrames(30);
+            Assert.Equal(5f, color.postExposure.value);
+
+            round.RoundManager.currentLevel.currentWeather = LevelWeatherType.Rainy;
+            GameHost.RunFrames(30);
+            Assert.Equal(ModConfig.ExposureCompensation.Value + ModConfig.RainExposureOffset.Value, color.postExposure.value, 5);
+        }
+
+        [Fact]
+        public void GodRaysTuneSunMoonAndWindowLightsWithHdData()
+        {
+            Round round = StartRound(frames: 0);
+            round.Window.shadows = LightShadows.Hard;
+            Light moon = new GameObject("Moon").AddComponent<Light>();
+            moon.transform.SetParent(round.Root.transform);
+            GameHost.RunFrames(1);
+
+            Assert.Equal(LightShadows.Soft, round.Sun.shadows);
+            Assert.Equal(LightShadows.Hard, round.Window.shadows);
+            Assert.Equal(ModConfig.GodRaysIntensity.Value, round.Window.GetComponent<HDAdditionalLightData>().volumetricDimmer);
+            Assert.Equal(1f, round.PoweredLights[0].GetComponent<HDAdditionalLightData>().volumetricDimmer);
+            Assert.Equal(LightShadows.None, moon.shadows);
+
+            Set(ModConfig.GodRaysIntensity, 3f);
+            Assert.Equal(3f, round.Sun.GetComponent<HDAdditionalLightData>().volumetricDimmer);
+        }
+
+        [Fact]
+        public void FacilityLightsAreUpgradedOnceAndFlickerWithinTheirAmounts()
+        {
+            Round round = StartRound();
+            round.RoundManager.RefreshLightsList();
+            round.RoundManager.RefreshLightsList();
+
+            foreach (Light light in round.PoweredLights)
+            {
+                HDAdditionalLightData hd = light.GetComponent<HDAdditionalLightData>();
+                Assert.True(hd.useContactShadow.useOverride && hd.useContactShadow.@override);
+                Assert.Equal(ModConfig.VolumetricFogDimmer.Value, hd.volumetricDimmer);
+                Assert.Equal(1f, hd.shadowDimmer);
+                Assert.Equal(ModConfig.ShadowDistance.Value, hd.shadowFadeDistance);
+                Assert.Single(Object.FindObjectsOfType<DynamicLightFlicker>(), f => f.gameObject == light.gameObject);
+            }
+
+            float limit = 4f * (ModConfig.LightFlickerAmount.Value + ModConfig.LightFlickerMicroAmount.Value) + 1e-4f;
+            float[] intensities = Enumerable.Range(0, 10).Select(_ =>
+            {
+                GameHost.RunFrames(1);
+                return round.PoweredLights[0].intensity;
+            }).ToArray();
+            Assert.All(intensities, i => Assert.InRange(i, 4f - limit, 4f + limit));
+            Assert.True(intensities.Distinct().Count() > 5);
+        }
+
+        [Fact]
+        public void EmptyLightListChangesNothing()
+        {
+            Round round = StartRound();
+            int volumes = Object.FindObjectsOfType<Volume>(true).Length;
+            foreach (Light light in round.PoweredLights)
+            {
+                light.tag = "Untagged";
+            }
+            round.RoundManager.RefreshLightsList();
+
+            Assert.Empty(round.RoundManager.allPoweredLights);
+            Assert.Equal(volumes, Object.FindObjectsOfType<Volume>(true).Length);
+            Assert.Equal(1f, round.PoweredLights[0].GetComponent<HDAdditionalLightData>().volumetricDimmer);
+            Assert.Null(round.PoweredLights[0].GetComponent<DynamicLightFlicker>());
+        }
+
+        [Fact]
+        public void PublicRefreshCallsReapplyToWhatExists()
+        {
+            Round round = StartRound();
+            round.RoundManager.RefreshLightsList();
+            HDAdditionalLightData powered = round.PoweredLights[0].GetComponent<HDAdditionalLightData>();
+            HDAdditionalLightData sun = round.Sun.GetComponent<HDAdditionalLightData>();
+            powered.volumetricDimmer = 0f;
+            sun.volumetricDimmer = 0f;
+            round.Flashlight.flashlightBulb.innerSpotAngle = 1f;
+            Component<ColorAdjustments>().postExposure.Override(5f);
+
+            FacilityLightingPatch.RefreshAll();
+            GodRaysManager.Apply();
+            FlashlightPatch.RefreshAll();
+            LightingManager.RefreshEnvironment();
+            LightingManager.Instance.SetBloomIntensity(7f);
+
+            Assert.Equal(ModConfig.VolumetricFogDimmer.Value, powered.volumetricDimmer);
+            Assert.Equal(ModConfig.GodRaysIntensity.Value, sun.volumetricDimmer);
+            Assert.Equal(27f, round.Flashlight.flashlightBulb.innerSpotAngle, 3);
+            Assert.Equal(ModConfig.ExposureCompensation.Value, Component<ColorAdjustments>().postExposure.value);
+            Assert.Equal(7f, Component<Bloom>().intensity.value);
+            LightingManager.RefreshAll();
+            Assert.Equal(ModConfig.BloomIntensity.Value, Component<Bloom>().intensity.value);
+        }
+
+        [Fact]
+        public void PublicRefreshCallsBeforeARoundDoNothing()
+        {
+            int objects = Object.FindObjectsOfType<Transform>(true).Length;
+
+            FacilityLightingPatch.RefreshAll();
+            GodRaysManager.Apply();
+            FlashlightPatch.RefreshAll();
+            LightingManager.RefreshEnvironment();
+            LightingManager.RefreshAll();
+
+            Assert.Equal(objects, Object.FindObjectsOfType<Transform>(true).Length);
+        }
+    }
+}
