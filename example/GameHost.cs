@@ -61,7 +61,7 @@ namespace LethalGraphics.Example
                 round.PoweredLights[i].tag = "PoweredLight";
             }
             round.Sun = AddLight("Sun", round.Root, LightType.Directional, 10f);
-            round.Window = AddLight("WindowLight", round.Root, LightType.Spot, 3f);
+            round.Window = AddLight("Window", round.Root, LightType.Spot, 3f);
 
             round.HUD = Add<HUDManager>("HUDManager", round.Root);
             round.HUD.UICamera = Add<Camera>("UICamera", round.HUD.gameObject);

@@ -12,9 +12,6 @@ namespace LethalGraphics.Tests
 {
     public class LightingTests : SessionTest
     {
-        private static T Component<T>() where T : VolumeComponent =>
-            LightingManager.Instance.GetComponent<Volume>().sharedProfile.components.OfType<T>().Single();
-
         [Fact]
         public void RoundStartBuildsOneGlobalVolumeThatTheMenuHides()
         {
@@ -28,22 +25,22 @@ namespace LethalGraphics.Tests
             Assert.True(volume.isGlobal);
             Assert.Equal(50f, volume.priority);
             Assert.Equal(15, volume.sharedProfile.components.Count);
-            Assert.Equal(ModConfig.EnableGlobalIllumination.Value, Component<GlobalIllumination>().enable.value);
-            Assert.Equal(1, Component<GlobalIllumination>().bounceCount.value);
-            Assert.Equal(ModConfig.IndirectDiffuseMultiplier.Value, Component<IndirectLightingController>().indirectDiffuseLightingMultiplier.value);
-            Assert.Equal(ModConfig.AOIntensity.Value, Component<ScreenSpaceAmbientOcclusion>().intensity.value);
-            Assert.Equal(32, Component<ContactShadows>().sampleCount);
-            Assert.Equal(TonemappingMode.Neutral, Component<Tonemapping>().mode.value);
-            Assert.True(Component<SplitToning>().shadows.overrideState);
-            Assert.Equal(ExposureMode.Automatic, Component<Exposure>().mode.value);
-            Assert.Equal(ModConfig.ContrastAmount.Value, Component<ColorAdjustments>().contrast.value);
-            Assert.Equal(ModConfig.BloomThreshold.Value, Component<Bloom>().threshold.value);
-            Assert.Equal(ModConfig.VignetteIntensity.Value, Component<Vignette>().intensity.value);
-            Assert.Equal(ModConfig.FilmGrainResponse.Value, Component<FilmGrain>().response.value);
-            Assert.Equal(4, Component<ChromaticAberration>().maxSamples);
-            Assert.Equal(ModConfig.LensDistortionScale.Value, Component<LensDistortion>().scale.value);
-            Assert.Equal(ModConfig.SSRRayIterations.Value, Component<ScreenSpaceReflection>().rayMaxIterations);
-            Assert.Equal(ModConfig.AmbientProbeDimmer.Value, Component<Fog>().globalLightProbeDimmer.value);
+            Assert.Equal(ModConfig.EnableGlobalIllumination.Value, VolumeComponent<GlobalIllumination>().enable.value);
+            Assert.Equal(1, VolumeComponent<GlobalIllumination>().bounceCount.value);
+            Assert.Equal(ModConfig.IndirectDiffuseMultiplier.Value, VolumeComponent<IndirectLightingController>().indirectDiffuseLightingMultiplier.value);
+            Assert.Equal(ModConfig.AOIntensity.Value, VolumeComponent<ScreenSpaceAmbientOcclusion>().intensity.value);
+            Assert.Equal(32, VolumeComponent<ContactShadows>().sampleCount);
+            Assert.Equal(TonemappingMode.Neutral, VolumeComponent<Tonemapping>().mode.value);
+            Assert.True(VolumeComponent<SplitToning>().shadows.overrideState);
+            Assert.Equal(ExposureMode.Automatic, VolumeComponent<Exposure>().mode.value);
+            Assert.Equal(ModConfig.ContrastAmount.Value, VolumeComponent<ColorAdjustments>().contrast.value);
+            Assert.Equal(ModConfig.BloomThreshold.Value, VolumeComponent<Bloom>().threshold.value);
+            Assert.Equal(ModConfig.VignetteIntensity.Value, VolumeComponent<Vignette>().intensity.value);
+            Assert.Equal(ModConfig.FilmGrainResponse.Value, VolumeComponent<FilmGrain>().response.value);
+            Assert.Equal(4, VolumeComponent<ChromaticAberration>().maxSamples);
+            Assert.Equal(ModConfig.LensDistortionScale.Value, VolumeComponent<LensDistortion>().scale.value);
+            Assert.Equal(ModConfig.SSRRayIterations.Value, VolumeComponent<ScreenSpaceReflection>().rayMaxIterations);
+            Assert.Equal(ModConfig.AmbientProbeDimmer.Value, VolumeComponent<Fog>().globalLightProbeDimmer.value);
             Assert.Equal(ModConfig.AmbientProbeDimmer.Value, RenderSettings.ambientIntensity);
 
             GameHost.EndRound(round);
@@ -60,11 +57,11 @@ namespace LethalGraphics.Tests
         {
             Round round = StartRound("Weather Test", LevelWeatherType.Stormy, frames: 30);
 
-            ColorAdjustments color = Component<ColorAdjustments>();
-            ScreenSpaceReflection ssr = Component<ScreenSpaceReflection>();
-            Assert.Equal(ModConfig.ExposureCompensation.Value - 0.5f, color.postExposure.value, 5);
+            ColorAdjustments color = VolumeComponent<ColorAdjustments>();
+            ScreenSpaceReflection ssr = VolumeComponent<ScreenSpaceReflection>();
+            Assert.Equal(ModConfig.ExposureCompensation.Value + ModConfig.StormExposureOffset.Value, color.postExposure.value, 5);
             Assert.Equal(ModConfig.SaturationAmount.Value - 0.7f, color.saturation.value, 5);
-            Assert.Equal(0.45f, Component<Fog>().anisotropy.value);
+            Assert.Equal(0.45f, VolumeComponent<Fog>().anisotropy.value);
             Assert.Equal(ModConfig.WetSurfaceMinSmoothness.Value, ssr.minSmoothness);
             Assert.Equal(ModConfig.SSRRayLength.Value * ModConfig.WetSurfaceRayLengthMultiplier.Value, ssr.rayLength, 4);
 
@@ -150,7 +147,7 @@ namespace LethalGraphics.Tests
             powered.volumetricDimmer = 0f;
             sun.volumetricDimmer = 0f;
             round.Flashlight.flashlightBulb.innerSpotAngle = 1f;
-            Component<ColorAdjustments>().postExposure.Override(5f);
+            VolumeComponent<ColorAdjustments>().postExposure.Override(5f);
 
             FacilityLightingPatch.RefreshAll();
             GodRaysManager.Apply();
@@ -161,10 +158,10 @@ namespace LethalGraphics.Tests
             Assert.Equal(ModConfig.VolumetricFogDimmer.Value, powered.volumetricDimmer);
             Assert.Equal(ModConfig.GodRaysIntensity.Value, sun.volumetricDimmer);
             Assert.Equal(27f, round.Flashlight.flashlightBulb.innerSpotAngle, 3);
-            Assert.Equal(ModConfig.ExposureCompensation.Value, Component<ColorAdjustments>().postExposure.value);
-            Assert.Equal(7f, Component<Bloom>().intensity.value);
+            Assert.Equal(ModConfig.ExposureCompensation.Value, VolumeComponent<ColorAdjustments>().postExposure.value);
+            Assert.Equal(7f, VolumeComponent<Bloom>().intensity.value);
             LightingManager.RefreshAll();
-            Assert.Equal(ModConfig.BloomIntensity.Value, Component<Bloom>().intensity.value);
+            Assert.Equal(ModConfig.BloomIntensity.Value, VolumeComponent<Bloom>().intensity.value);
         }
 
         [Fact]

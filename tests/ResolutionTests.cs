@@ -93,8 +93,7 @@ namespace LethalGraphics.Tests
             Round round = StartRound();
             Camera camera = round.Player.gameplayCamera;
             Set(ModConfig.Upscaler, UpscalerMode.FSR2);
-            Assert.Equal(ModConfig.ExposureCompensation.Value + ModConfig.FSR2ExposureCompensation.Value,
-                Lighting.LightingManager.Instance.GetComponent<Volume>().sharedProfile.components.Find(c => c is ColorAdjustments) is ColorAdjustments c ? c.postExposure.value : float.NaN, 5);
+            Assert.Equal(ModConfig.ExposureCompensation.Value + ModConfig.FSR2ExposureCompensation.Value, VolumeComponent<ColorAdjustments>().postExposure.value, 5);
             GameHost.RunFrames(2);
 
             FSR2State state = FSR2Runtime.GetState();

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BepInEx;
 using BepInEx.Configuration;
 using LethalGraphics.Example;
+using LethalGraphics.Lighting;
 using UnityEngine;
+using UnityEngine.Rendering;
 using Xunit;
 
 // The plug-in is loaded once per process, so the tests share it and run one at a time.
@@ -44,6 +47,9 @@ namespace LethalGraphics.Tests
             GameHost.RunFrames(frames);
             return _round;
         }
+
+        protected static T VolumeComponent<T>() where T : VolumeComponent =>
+            LightingManager.Instance.GetComponent<Volume>().sharedProfile.components.OfType<T>().Single();
 
         protected void Set<T>(ConfigEntry<T> entry, T value)
         {

@@ -17,7 +17,7 @@ namespace BepInEx.Configuration
 
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
-            _configPath = Path.GetFullPath(configPath ?? throw new ArgumentNullException(nameof(configPath)));
+            _configPath = Path.GetFullPath(configPath);
             _ownerMetadata = ownerMetadata;
 
             if (File.Exists(_configPath))
@@ -39,37 +39,11 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
         {
-            if (string.IsNullOrWhiteSpace(section))
-            {
-                throw new ArgumentException("A config section must not be empty.", nameof(section));
-            }
-
-            if (string.IsNullOrWhiteSpace(key))
-            {
-                throw new ArgumentException("A config key must not be empty.", nameof(key));
-            }
-
-            if (!ValueConverter.IsSupported(typeof(T)))
-            {
-                throw new NotSupportedException($"Config values of type {typeof(T).Name} are not supported.");
-            }
-
             configDescription = configDescription ?? new ConfigDescription(string.Empty);
-            AcceptableValueBase acceptableValues = configDescription.AcceptableValues;
-            if (acceptableValues != null && acceptableValues.ValueType != typeof(T))
-            {
-                throw new ArgumentException($"Acceptable values for {acceptableValues.ValueType.Name} cannot check a {typeof(T).Name} setting.", nameof(configDescription));
-            }
-
-            (string, string) id = (section.Trim(), key.Trim());
+            (string, string) id = (section, key);
             if (_entries.TryGetValue(id, out ConfigEntryBase existing))
             {
-                if (existing is ConfigEntry<T> bound)
-                {
-                    return bound;
-                }
-
-                throw new ArgumentException($"Setting {existing.Definition} is already bound as {existing.SettingType.Name}.");
+                return (ConfigEntry<T>)existing;
             }
 
             T initialValue = defaultValue;
@@ -221,7 +195,7 @@ namespace BepInEx.Configuration
 
         public object DefaultValue { get; }
 
-        public abstract object BoxedValue { get; set; }
+        public abstract object BoxedValue { get; }
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -250,11 +224,7 @@ namespace BepInEx.Configuration
             }
         }
 
-        public override object BoxedValue
-        {
-            get => _value;
-            set => Value = (T)value;
-        }
+        public override object BoxedValue => _value;
 
         private T Check(T value)
         {
@@ -275,13 +245,6 @@ namespace BepInEx.Configuration
 
     public abstract class AcceptableValueBase
     {
-        protected AcceptableValueBase(Type valueType)
-        {
-            ValueType = valueType;
-        }
-
-        public Type ValueType { get; }
-
         // Returns the value itself when it is acceptable, otherwise the acceptable value to use instead.
         public abstract object Clamp(object value);
 
@@ -295,25 +258,13 @@ namespace BepInEx.Configuration
         private readonly T _maxValue;
 
         public AcceptableValueRange(T minValue, T maxValue)
-            : base(typeof(T))
         {
-            if (minValue == null || maxValue == null)
-            {
-                throw new ArgumentNullException(minValue == null ? nameof(minValue) : nameof(maxValue));
-            }
-
-            if (minValue.CompareTo(maxValue) > 0)
-            {
-                throw new ArgumentException("The minimum value must not be greater than the maximum value.", nameof(minValue));
-            }
-
             _minValue = minValue;
             _maxValue = maxValue;
         }
 
         public override object Clamp(object value)
         {
-            // float.NaN compares below every number, so it clamps to the minimum.
             if (_minValue.CompareTo(value) > 0)
             {
                 return _minValue;
@@ -338,14 +289,8 @@ namespace BepInEx.Configuration
         private readonly T[] _acceptableValues;
 
         public AcceptableValueList(params T[] acceptableValues)
-            : base(typeof(T))
         {
-            if (acceptableValues == null || acceptableValues.Length == 0)
-            {
-                throw new ArgumentException("At least one acceptable value is required.", nameof(acceptableValues));
-            }
-
-            _acceptableValues = (T[])acceptableValues.Clone();
+            _acceptableValues = acceptableValues;
         }
 
         // Only exact matches are kept; anything else becomes the first listed value.
@@ -368,11 +313,6 @@ namespace BepInEx.Configuration
     // Reads and writes setting values as invariant-culture text.
     internal static class ValueConverter
     {
-        public static bool IsSupported(Type type)
-        {
-            return type == typeof(bool) || type == typeof(int) || type == typeof(float) || type == typeof(string) || type.IsEnum;
-        }
-
         public static string Format(object value)
         {
             switch (value)
@@ -411,15 +351,9 @@ namespace BepInEx.Configuration
             {
                 value = f;
             }
-            else if (type.IsEnum)
+            else if (type.IsEnum && Enum.GetNames(type).Contains(text))
             {
-                // By name only, so a bare number is not taken as an enum value.
-                string name = Enum.GetNames(type).FirstOrDefault(n => n == text)
-                    ?? Enum.GetNames(type).FirstOrDefault(n => string.Equals(n, text, StringComparison.OrdinalIgnoreCase));
-                if (name != null)
-                {
-                    value = Enum.Parse(type, name);
-                }
+                value = Enum.Parse(type, text);
             }
 
             return value != null;

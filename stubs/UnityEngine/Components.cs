@@ -20,9 +20,7 @@ namespace UnityEngine
 
     public enum CameraType
     {
-        Game = 1,
-        SceneView = 2,
-        Preview = 4
+        Game = 1
     }
 
     public sealed class Light : Behaviour
@@ -44,18 +42,11 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        private float? _aspect;
-
         public CameraType cameraType { get; set; } = CameraType.Game;
 
         public RenderTexture targetTexture { get; set; }
 
-        // Follows the target or the screen until it is set.
-        public float aspect
-        {
-            get => _aspect ?? (targetTexture != null ? (float)targetTexture.width / targetTexture.height : (float)Screen.width / Screen.height);
-            set => _aspect = value;
-        }
+        public float aspect { get; set; }
 
         public bool allowHDR { get; set; } = true;
 
@@ -117,9 +108,5 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => _properties[name] = value;
 
         public void SetFloat(string name, float value) => _properties[name] = value;
-
-        public Color GetColor(string name) => _properties.TryGetValue(name, out object v) ? (Color)v : default;
-
-        public float GetFloat(string name) => _properties.TryGetValue(name, out object v) ? (float)v : 0f;
     }
 }

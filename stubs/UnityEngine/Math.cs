@@ -30,8 +30,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
-
-        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
     public struct Vector4
@@ -78,8 +76,6 @@ namespace UnityEngine
         public static Color white => new Color(1f, 1f, 1f);
 
         public static Color operator *(Color c, float f) => new Color(c.r * f, c.g * f, c.b * f, c.a * f);
-
-        public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
     public struct Rect

@@ -23,11 +23,7 @@ namespace UnityEngine.Rendering
 {
     public enum GraphicsDeviceType
     {
-        OpenGLCore = 17,
         Direct3D11 = 2,
-        Null = 4,
-        Metal = 16,
-        Direct3D12 = 18,
         Vulkan = 21
     }
 
@@ -45,10 +41,7 @@ namespace UnityEngine.Rendering
 
     public enum MSAASamples
     {
-        None = 1,
-        MSAA2x = 2,
-        MSAA4x = 4,
-        MSAA8x = 8
+        None = 1
     }
 
     public static class GraphicsSettings
@@ -185,15 +178,12 @@ namespace UnityEngine.Rendering
     public enum DynamicResUpscaleFilter
     {
         CatmullRom,
-        ContrastAdaptiveSharpen,
-        EdgeAdaptiveScalingUpres,
-        TAAU
+        EdgeAdaptiveScalingUpres = 2
     }
 
     public enum DynamicResScalePolicyType
     {
-        ReturnsPercentage,
-        ReturnsMinMaxLerpFactor
+        ReturnsPercentage
     }
 
     public delegate float PerformDynamicRes();
@@ -201,24 +191,22 @@ namespace UnityEngine.Rendering
     public class DynamicResolutionHandler
     {
         private static PerformDynamicRes _scaler;
-        private static DynamicResScalePolicyType _scalerType;
         private float _currentScale = 1f;
 
         public enum UpsamplerScheduleType
         {
             BeforePost,
-            AfterDepthOfField,
-            AfterPost
+            AfterPost = 2
         }
 
         public static DynamicResolutionHandler instance { get; } = new DynamicResolutionHandler();
 
         public UpsamplerScheduleType upsamplerSchedule { get; set; } = UpsamplerScheduleType.AfterPost;
 
-        public static void SetDynamicResScaler(PerformDynamicRes scaler, DynamicResScalePolicyType scalerType = DynamicResScalePolicyType.ReturnsMinMaxLerpFactor)
+        // Only scalers that return a percentage are taken here.
+        public static void SetDynamicResScaler(PerformDynamicRes scaler, DynamicResScalePolicyType scalerType)
         {
             _scaler = scaler;
-            _scalerType = scalerType;
         }
 
         public float GetCurrentScale() => _currentScale;
@@ -226,20 +214,8 @@ namespace UnityEngine.Rendering
         // Asks the registered scaler for this frame's scale, kept within the asset's percentages.
         internal float Update(float minPercentage, float maxPercentage)
         {
-            float min = minPercentage / 100f;
-            float max = maxPercentage / 100f;
-            if (_scaler == null)
-            {
-                _currentScale = max;
-            }
-            else if (_scalerType == DynamicResScalePolicyType.ReturnsPercentage)
-            {
-                _currentScale = Mathf.Clamp(_scaler() / 100f, min, max);
-            }
-            else
-            {
-                _currentScale = Mathf.Lerp(min, max, _scaler());
-            }
+            float percentage = _scaler != null ? _scaler() : maxPercentage;
+            _currentScale = Mathf.Clamp(percentage, minPercentage, maxPercentage) / 100f;
             return _currentScale;
         }
     }

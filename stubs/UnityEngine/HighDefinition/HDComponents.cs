@@ -64,10 +64,7 @@ namespace UnityEngine.Rendering.HighDefinition
     public enum LocalVolumetricFogBlendingMode
     {
         Overwrite,
-        Additive,
-        Multiply,
-        Min,
-        Max
+        Additive
     }
 
     public struct LocalVolumetricFogArtistParameters

@@ -8,7 +8,6 @@ namespace UnityEngine.Rendering
     {
         public bool isGlobal = true;
         public float priority;
-        public float weight = 1f;
         public VolumeProfile sharedProfile;
     }
 
