@@ -63,6 +63,7 @@ namespace UnityEngine.Rendering.HighDefinition
         internal Rect finalViewport;
         internal bool resetPostProcessingHistory = true;
         internal ExposureTextures currentExposureTextures;
+        private int _framesRendered;
 
         internal struct ExposureTextures
         {
@@ -94,12 +95,14 @@ namespace UnityEngine.Rendering.HighDefinition
             return hdCamera;
         }
 
-        internal void Update(HDRenderPipelineAsset asset, bool firstFrame)
+        internal void Update(HDRenderPipelineAsset asset)
         {
             int displayWidth = camera.targetTexture != null ? camera.targetTexture.width : Screen.width;
             int displayHeight = camera.targetTexture != null ? camera.targetTexture.height : Screen.height;
             finalViewport = new Rect(0f, 0f, displayWidth, displayHeight);
-            resetPostProcessingHistory = firstFrame;
+            // Set on the camera's first frame only, when there is no history yet.
+            resetPostProcessingHistory = _framesRendered == 0;
+            _framesRendered++;
 
             GlobalDynamicResolutionSettings settings = asset.currentPlatformRenderPipelineSettings.dynamicResolutionSettings;
             HDAdditionalCameraData data = camera.GetComponent<HDAdditionalCameraData>();
@@ -139,7 +142,6 @@ namespace UnityEngine.Rendering.HighDefinition
     public class HDRenderPipeline : RenderPipeline
     {
         private readonly HDRenderPipelineAsset _asset;
-        private readonly HashSet<Camera> _renderedCameras = new HashSet<Camera>();
 
         internal HDRenderPipeline(HDRenderPipelineAsset asset)
         {
@@ -158,7 +160,7 @@ namespace UnityEngine.Rendering.HighDefinition
                 BeginCameraRendering(context, camera);
 
                 HDCamera hdCamera = HDCamera.GetOrCreate(camera);
-                hdCamera.Update(_asset, _renderedCameras.Add(camera));
+                hdCamera.Update(_asset);
                 SetCurrentResolutionGroup(null, hdCamera, ResolutionGroup.BeforeDynamicResUpscale);
 
                 RenderGraph renderGraph = new RenderGraph();
