@@ -80,7 +80,7 @@ namespace UnityEngine
             }
 
             MonoBehaviour[] behaviours = Object.FindObjectsOfType<MonoBehaviour>();
-            foreach (MonoBehaviour behaviour in behaviours.Where(b => b.isActiveAndEnabled && !b.started))
+            foreach (MonoBehaviour behaviour in behaviours.Where(b => b != null && b.isActiveAndEnabled && !b.started))
             {
                 behaviour.started = true;
                 behaviour.SendMessage("Start");
