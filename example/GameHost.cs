@@ -19,27 +19,23 @@ namespace LethalGraphics.Example
         private static readonly ManualLogSource _loaderLog = new ManualLogSource("BepInEx");
 
         // The game's engine setup: a 1920x1080 screen rendered through an HDRP asset.
-        public static HDRenderPipelineAsset StartEngine()
+        public static void StartEngine()
         {
             Screen.SetResolution(1920, 1080, true);
-            HDRenderPipelineAsset asset = ScriptableObject.CreateInstance<HDRenderPipelineAsset>();
-            GraphicsSettings.renderPipelineAsset = asset;
-            return asset;
+            GraphicsSettings.renderPipelineAsset = ScriptableObject.CreateInstance<HDRenderPipelineAsset>();
         }
 
         // The loader reads each plug-in's own attribute, then adds the plug-in to a persistent object.
-        public static BaseUnityPlugin LoadPlugins(Assembly assembly)
+        public static void LoadPlugins(Assembly assembly)
         {
             GameObject manager = new GameObject("BepInEx_Manager");
             UnityEngine.Object.DontDestroyOnLoad(manager);
-            BaseUnityPlugin last = null;
             foreach (Type type in assembly.GetTypes().Where(t => t.GetCustomAttribute<BepInPlugin>() != null))
             {
                 BepInPlugin metadata = type.GetCustomAttribute<BepInPlugin>();
                 _loaderLog.LogInfo($"Loading [{metadata.Name} {metadata.Version}]");
-                last = (BaseUnityPlugin)manager.AddComponent(type);
+                manager.AddComponent(type);
             }
-            return last;
         }
 
         public static MenuManager LoadMainMenu() => new GameObject("MenuManager").AddComponent<MenuManager>();

@@ -37,9 +37,8 @@ namespace BepInEx.Configuration
             return Bind(section, key, defaultValue, new ConfigDescription(description));
         }
 
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
         {
-            configDescription = configDescription ?? new ConfigDescription(string.Empty);
             (string, string) id = (section, key);
             if (_entries.TryGetValue(id, out ConfigEntryBase existing))
             {
@@ -59,10 +58,10 @@ namespace BepInEx.Configuration
         }
 
         // Called by an entry whose value really changed.
-        internal void OnSettingChanged(ConfigEntryBase entry)
+        internal void OnSettingChanged()
         {
             Save();
-            SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));
+            SettingChanged?.Invoke(this, new SettingChangedEventArgs());
         }
 
         private void ReadSavedValues()
@@ -157,8 +156,6 @@ namespace BepInEx.Configuration
         public string Section { get; }
 
         public string Key { get; }
-
-        public override string ToString() => $"{Section}.{Key}";
     }
 
     public class ConfigDescription
@@ -220,7 +217,7 @@ namespace BepInEx.Configuration
                 }
 
                 _value = accepted;
-                ConfigFile.OnSettingChanged(this);
+                ConfigFile.OnSettingChanged();
             }
         }
 
@@ -235,12 +232,6 @@ namespace BepInEx.Configuration
 
     public class SettingChangedEventArgs : EventArgs
     {
-        public SettingChangedEventArgs(ConfigEntryBase changedSetting)
-        {
-            ChangedSetting = changedSetting;
-        }
-
-        public ConfigEntryBase ChangedSetting { get; }
     }
 
     public abstract class AcceptableValueBase

@@ -20,14 +20,7 @@ namespace UnityEngine
 
         public static Vector3 one => new Vector3(1f, 1f, 1f);
 
-        // Equal within a small tolerance, as in Unity.
-        public static bool operator ==(Vector3 a, Vector3 b)
-        {
-            float dx = a.x - b.x;
-            float dy = a.y - b.y;
-            float dz = a.z - b.z;
-            return dx * dx + dy * dy + dz * dz < 9.99999944E-11f;
-        }
+        public static bool operator ==(Vector3 a, Vector3 b) => a.x == b.x && a.y == b.y && a.z == b.z;
 
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
     }
@@ -128,15 +121,16 @@ namespace UnityEngine
 
         public static int RoundToInt(float f) => (int)Math.Round(f);
 
-        public static bool Approximately(float a, float b) => Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), float.Epsilon * 8f);
+        // Equal but for float rounding.
+        public static bool Approximately(float a, float b) => Abs(a - b) < 1E-05f;
 
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 
+        // Goes from 'from' to 'to' as t goes from 0 to 1, flat at both ends.
         public static float SmoothStep(float from, float to, float t)
         {
             t = Clamp01(t);
-            t = -2f * t * t * t + 3f * t * t;
-            return to * t + from * (1f - t);
+            return Lerp(from, to, t * t * (3f - 2f * t));
         }
 
         // Two-dimensional gradient noise, mapped to 0..1.

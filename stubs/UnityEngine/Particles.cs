@@ -5,8 +5,7 @@ namespace UnityEngine
 {
     public enum ParticleSystemSimulationSpace
     {
-        Local,
-        World
+        World = 1
     }
 
     public enum ParticleSystemShapeType
@@ -17,7 +16,6 @@ namespace UnityEngine
 
     public enum ParticleSystemRenderMode
     {
-        Billboard,
         Mesh = 4
     }
 

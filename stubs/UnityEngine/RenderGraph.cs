@@ -88,7 +88,7 @@ namespace UnityEngine.Experimental.Rendering.RenderGraphModule
         public RenderGraphBuilder AddRenderPass<PassData>(string passName, out PassData passData, ProfilingSampler sampler) where PassData : class, new()
         {
             passData = new PassData();
-            RenderGraphPass pass = new RenderGraphPass(passName, passData);
+            RenderGraphPass pass = new RenderGraphPass(passData);
             _passes.Add(pass);
             return new RenderGraphBuilder(pass);
         }
@@ -111,13 +111,10 @@ namespace UnityEngine.Experimental.Rendering.RenderGraphModule
 
     internal sealed class RenderGraphPass
     {
-        public RenderGraphPass(string name, object data)
+        public RenderGraphPass(object data)
         {
-            this.name = name;
             this.data = data;
         }
-
-        public string name { get; }
 
         public object data { get; }
 

@@ -90,10 +90,7 @@ namespace UnityEngine.Rendering
     {
         public ProfilingSampler(string name)
         {
-            this.name = name;
         }
-
-        public string name { get; }
     }
 
     public class RTHandle
@@ -151,7 +148,7 @@ namespace UnityEngine.Rendering
 
         public bool hasError => _data == null;
 
-        public NativeArray<T> GetData<T>(int layer = 0) where T : struct
+        public NativeArray<T> GetData<T>() where T : struct
         {
             return new NativeArray<T>(MemoryMarshal.Cast<float, T>(_data).ToArray());
         }
@@ -223,7 +220,7 @@ namespace UnityEngine.Rendering
 
 namespace Unity.Collections
 {
-    public struct NativeArray<T> : IDisposable where T : struct
+    public struct NativeArray<T> where T : struct
     {
         private readonly T[] _items;
 
@@ -235,9 +232,5 @@ namespace Unity.Collections
         public int Length => _items.Length;
 
         public T this[int index] => _items[index];
-
-        public void Dispose()
-        {
-        }
     }
 }

@@ -6,15 +6,13 @@ namespace UnityEngine
 {
     public enum FilterMode
     {
-        Point,
-        Bilinear,
+        Bilinear = 1,
         Trilinear
     }
 
     public enum TextureWrapMode
     {
-        Repeat,
-        Clamp
+        Clamp = 1
     }
 
     public enum TextureFormat

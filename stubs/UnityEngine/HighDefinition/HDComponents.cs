@@ -32,16 +32,14 @@ namespace UnityEngine.Rendering.HighDefinition
 
         public enum TAAQualityLevel
         {
-            Low,
-            Medium,
+            Medium = 1,
             High
         }
 
         public enum SMAAQualityLevel
         {
             Low,
-            Medium,
-            High
+            High = 2
         }
 
         public bool allowDynamicResolution;
@@ -57,14 +55,12 @@ namespace UnityEngine.Rendering.HighDefinition
 
     public enum LocalVolumetricFogMaskMode
     {
-        Texture,
-        Material
+        Texture
     }
 
     public enum LocalVolumetricFogBlendingMode
     {
-        Overwrite,
-        Additive
+        Additive = 1
     }
 
     public struct LocalVolumetricFogArtistParameters

@@ -15,7 +15,7 @@ namespace UnityEngine.Rendering
     {
         public List<VolumeComponent> components = new List<VolumeComponent>();
 
-        public T Add<T>(bool overrides = false) where T : VolumeComponent, new()
+        public T Add<T>(bool overrides) where T : VolumeComponent, new()
         {
             if (components.Exists(c => c is T))
             {
