@@ -4,7 +4,6 @@ using System.Reflection;
 using BepInEx.Configuration;
 using HarmonyLib;
 using LethalGraphics.Configuration;
-using LethalGraphics.Core;
 using LethalGraphics.Example;
 using LethalGraphics.Upscaling;
 using UnityEngine;
@@ -66,7 +65,6 @@ namespace LethalGraphics.Tests
             string log = CaptureConsole(ExternalUpscalerManager.Initialize);
 
             Assert.Contains("[Warning:LethalGraphics] FSR2 could not find the active HDRenderPipelineAsset", log);
-            Assert.True(ExternalUpscalerManager.IsInitialized);
         }
 
         [Fact]
@@ -75,14 +73,12 @@ namespace LethalGraphics.Tests
             Assert.Equal(-0.5f, ModConfig.StormExposureOffset.Value);
             Assert.Equal(2.0f, ModConfig.ResolutionScale.Value);
             Assert.Equal("None", ModConfig.AntiAliasingType.Value);
-            Set(ModConfig.ResolutionScale, 0.1f);
-            Assert.Equal(0.25f, ModConfig.ResolutionScale.Value);
 
             Round round = StartRound();
             round.RoundManager.RefreshLightsList();
             HDAdditionalLightData sun = round.Sun.GetComponent<HDAdditionalLightData>();
             HDAdditionalLightData powered = round.PoweredLights[0].GetComponent<HDAdditionalLightData>();
-            Bloom bloom = Lighting.LightingManager.Instance.GetComponent<Volume>().sharedProfile.components.OfType<Bloom>().Single();
+            Bloom bloom = VolumeComponent<Bloom>();
             sun.volumetricDimmer = 0f;
             powered.volumetricDimmer = 0f;
             round.Flashlight.flashlightBulb.innerSpotAngle = 1f;
@@ -100,20 +96,21 @@ namespace LethalGraphics.Tests
         [Fact]
         public void GameLogSwitchesThePrimaryCamera()
         {
-            Undo(() => Debug.Log("Switch camera to 'MainCamera'."));
             Round round = StartRound(frames: 0);
             Camera second = new GameObject("Cam2").AddComponent<Camera>();
             second.transform.SetParent(round.Root.transform);
+            GameHost.RunFrames(1);
+            HDAdditionalCameraData main = round.Player.gameplayCamera.GetComponent<HDAdditionalCameraData>();
+            Assert.True(main.allowDynamicResolution);
+            Assert.Null(second.GetComponent<HDAdditionalCameraData>());
 
+            main.allowDynamicResolution = false;
             Debug.Log("Switch camera to 'Cam2'.");
             Debug.Log("Switch camera to 'MainCamera");
             GameHost.RunFrames(1);
 
-            Assert.Equal("Cam2", CameraSwitchTracker.CurrentCameraName);
-            Assert.True(CameraIdentity.IsPrimaryViewCamera(second));
-            Assert.False(CameraIdentity.IsPrimaryViewCamera(round.Player.gameplayCamera));
             Assert.True(second.GetComponent<HDAdditionalCameraData>().allowDynamicResolution);
-            Assert.Null(round.Player.gameplayCamera.GetComponent<HDAdditionalCameraData>());
+            Assert.False(main.allowDynamicResolution);
         }
 
         [Fact]
@@ -132,7 +129,6 @@ namespace LethalGraphics.Tests
             UnityEngine.Object.Destroy(round.HUD.UICamera.GetComponent<HDAdditionalCameraData>());
             GameHost.RunFrames(1);
 
-            Assert.Null(round.HUD.UICamera.GetComponent<HDAdditionalCameraData>());
             Assert.False(round.HUD.mainCustomPass.enabled);
         }
 

@@ -57,8 +57,9 @@ namespace LethalGraphics.Tests
             Round round = StartRound(frames: 0);
             Object.Destroy(round.Flashlight.flashlightBulb.gameObject);
             round.Flashlight.flashlightBulb = null;
-            GameHost.RunFrames(1);
+            string log = CaptureConsole(() => GameHost.RunFrames(1));
 
+            Assert.DoesNotContain("Exception", log);
             Assert.Null(round.Flashlight.GetComponentInChildren<FlashlightVolumetric>(true));
             Assert.Null(round.Flashlight.transform.Find("LethalLightning_FillLight"));
         }

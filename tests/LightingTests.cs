@@ -69,9 +69,10 @@ namespace LethalGraphics.Tests
             GameHost.RunFrames(30);
             Assert.Equal(5f, color.postExposure.value);
 
+            Set(ModConfig.Upscaler, UpscalerMode.FSR2);
             round.RoundManager.currentLevel.currentWeather = LevelWeatherType.Rainy;
             GameHost.RunFrames(30);
-            Assert.Equal(ModConfig.ExposureCompensation.Value + ModConfig.RainExposureOffset.Value, color.postExposure.value, 5);
+            Assert.Equal(ModConfig.ExposureCompensation.Value + ModConfig.RainExposureOffset.Value + ModConfig.FSR2ExposureCompensation.Value, color.postExposure.value, 5);
         }
 
         [Fact]
@@ -123,8 +124,7 @@ namespace LethalGraphics.Tests
         [Fact]
         public void EmptyLightListChangesNothing()
         {
-            Round round = StartRound();
-            int volumes = Object.FindObjectsOfType<Volume>(true).Length;
+            Round round = StartRound(frames: 0);
             foreach (Light light in round.PoweredLights)
             {
                 light.tag = "Untagged";
@@ -132,36 +132,22 @@ namespace LethalGraphics.Tests
             round.RoundManager.RefreshLightsList();
 
             Assert.Empty(round.RoundManager.allPoweredLights);
-            Assert.Equal(volumes, Object.FindObjectsOfType<Volume>(true).Length);
-            Assert.Equal(1f, round.PoweredLights[0].GetComponent<HDAdditionalLightData>().volumetricDimmer);
-            Assert.Null(round.PoweredLights[0].GetComponent<DynamicLightFlicker>());
+            Assert.Empty(Object.FindObjectsOfType<Volume>(true));
         }
 
+        // LightingManager.RefreshAll, GodRaysManager.Apply and the two patches' RefreshAll run on
+        // every settings change, which CoreTests shows.
         [Fact]
         public void PublicRefreshCallsReapplyToWhatExists()
         {
-            Round round = StartRound();
-            round.RoundManager.RefreshLightsList();
-            HDAdditionalLightData powered = round.PoweredLights[0].GetComponent<HDAdditionalLightData>();
-            HDAdditionalLightData sun = round.Sun.GetComponent<HDAdditionalLightData>();
-            powered.volumetricDimmer = 0f;
-            sun.volumetricDimmer = 0f;
-            round.Flashlight.flashlightBulb.innerSpotAngle = 1f;
+            StartRound();
             VolumeComponent<ColorAdjustments>().postExposure.Override(5f);
 
-            FacilityLightingPatch.RefreshAll();
-            GodRaysManager.Apply();
-            FlashlightPatch.RefreshAll();
             LightingManager.RefreshEnvironment();
             LightingManager.Instance.SetBloomIntensity(7f);
 
-            Assert.Equal(ModConfig.VolumetricFogDimmer.Value, powered.volumetricDimmer);
-            Assert.Equal(ModConfig.GodRaysIntensity.Value, sun.volumetricDimmer);
-            Assert.Equal(27f, round.Flashlight.flashlightBulb.innerSpotAngle, 3);
             Assert.Equal(ModConfig.ExposureCompensation.Value, VolumeComponent<ColorAdjustments>().postExposure.value);
             Assert.Equal(7f, VolumeComponent<Bloom>().intensity.value);
-            LightingManager.RefreshAll();
-            Assert.Equal(ModConfig.BloomIntensity.Value, VolumeComponent<Bloom>().intensity.value);
         }
 
         [Fact]

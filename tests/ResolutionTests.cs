@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using LethalGraphics.Configuration;
 using LethalGraphics.Example;
 using LethalGraphics.Upscaling.FSR2;
@@ -13,6 +14,18 @@ namespace LethalGraphics.Tests
     public class ResolutionTests : SessionTest
     {
         private static string OutputName(Camera camera) => ((RenderTexture)HDCamera.GetOrCreate(camera).postProcessOutput).name;
+
+        [DllImport("FSR2UnityPlugin")]
+        private static extern void FSR2StandInGetEventCounts([Out] int[] counts);
+
+        // Reactive-mask events and dispatches that passed the native stand-in's checks, failed
+        // events, and the last event that passed.
+        private static int[] NativeEventCounts()
+        {
+            int[] counts = new int[4];
+            FSR2StandInGetEventCounts(counts);
+            return counts;
+        }
 
         [Fact]
         public void AntiAliasingFollowsConfigOnThePrimaryCamera()
@@ -94,7 +107,10 @@ namespace LethalGraphics.Tests
             Camera camera = round.Player.gameplayCamera;
             Set(ModConfig.Upscaler, UpscalerMode.FSR2);
             Assert.Equal(ModConfig.ExposureCompensation.Value + ModConfig.FSR2ExposureCompensation.Value, VolumeComponent<ColorAdjustments>().postExposure.value, 5);
-            GameHost.RunFrames(2);
+            GameHost.RunFrames(1);
+            int[] before = NativeEventCounts();
+            GameHost.RunFrames(1);
+            Assert.Equal(new[] { before[0] + 1, before[1] + 1, before[2], 1 }, NativeEventCounts());
 
             FSR2State state = FSR2Runtime.GetState();
             Assert.True(state.Initialized);
@@ -132,8 +148,11 @@ namespace LethalGraphics.Tests
         public void Fsr2LeavesOtherCamerasAndOtherDevicesToHdrp()
         {
             Set(ModConfig.Upscaler, UpscalerMode.FSR2);
-            Round round = StartRound(frames: 2);
-            Assert.Equal("CameraColor", OutputName(round.HUD.UICamera));
+            Round round = StartRound(frames: 0);
+            Camera other = new GameObject("Cam2").AddComponent<Camera>();
+            other.transform.SetParent(round.Root.transform);
+            GameHost.RunFrames(2);
+            Assert.Equal("CameraColor", OutputName(other));
             Assert.Equal("FSR2 Output", OutputName(round.Player.gameplayCamera));
 
             Undo(() => SystemInfo.graphicsDeviceType = GraphicsDeviceType.Direct3D11);

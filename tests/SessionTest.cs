@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BepInEx;
 using BepInEx.Configuration;
+using LethalGraphics.Core;
 using LethalGraphics.Example;
 using LethalGraphics.Lighting;
 using UnityEngine;
@@ -17,7 +19,8 @@ namespace LethalGraphics.Tests
 {
     /// <summary>
     /// Loads the plug-in once through the example host, against a config file that already holds
-    /// saved values, and gives each test a round and config changes that are undone after it.
+    /// saved values. Each test starts as the game does before its first round, and gets a round and
+    /// config changes that are undone after it.
     /// </summary>
     public abstract class SessionTest : IDisposable
     {
@@ -28,17 +31,22 @@ namespace LethalGraphics.Tests
 
         protected SessionTest()
         {
-            if (_loaded)
+            if (!_loaded)
             {
-                return;
+                _loaded = true;
+                Directory.CreateDirectory(ConfigFolder);
+                File.WriteAllText(Path.Combine(ConfigFolder, "melvezo.LethalGraphics.cfg"),
+                    "[Resolution]\nResolutionScale = 3.0\nAntiAliasingType = smaa\n\n[Weather]\nStormExposureOffset = -0.5\n");
+                Paths.ConfigPath = ConfigFolder;
+                GameHost.StartEngine();
+                GameHost.LoadPlugins(typeof(Plugin).Assembly);
             }
-            _loaded = true;
-            Directory.CreateDirectory(ConfigFolder);
-            File.WriteAllText(Path.Combine(ConfigFolder, "melvezo.LethalGraphics.cfg"),
-                "[Resolution]\nResolutionScale = 3.0\nAntiAliasingType = smaa\n\n[Weather]\nStormExposureOffset = -0.5\n");
-            Paths.ConfigPath = ConfigFolder;
-            GameHost.StartEngine();
-            GameHost.LoadPlugins(typeof(Plugin).Assembly);
+
+            // No lighting manager, no round manager and no camera switch seen yet.
+            UnityEngine.Object.Destroy(LightingManager.Instance?.gameObject);
+            typeof(LightingManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(RoundManager).GetProperty(nameof(RoundManager.Instance)).SetValue(null, null);
+            typeof(CameraSwitchTracker).GetProperty(nameof(CameraSwitchTracker.CurrentCameraName)).SetValue(null, null);
         }
 
         protected Round StartRound(string planetName = "Experimentation", LevelWeatherType weather = LevelWeatherType.None, int frames = 1)

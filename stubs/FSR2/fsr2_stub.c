@@ -1,4 +1,5 @@
-/* Stand-in for the native FSR2 upscaler plug-in (FSR2UnityPlugin): checks what it is given, draws nothing. */
+/* Stand-in for the native FSR2 upscaler plug-in (FSR2UnityPlugin): checks what it is given, counts the
+   render events that pass and fail (FSR2StandInGetEventCounts, stand-in only), draws nothing. */
 #include <stdint.h>
 #include <stdio.h>
 
@@ -57,35 +58,58 @@ static GenReactiveParam g_reactive;
 static ExecuteParam g_execute;
 static uint32_t g_jitterIndex;
 
-static void fail(const char *what)
-{
-    fprintf(stderr, "FSR2 stand-in: %s\n", what);
-}
+/* Render events that passed their checks, by event id, those that failed, and the last id that passed. */
+static int32_t g_passed[3];
+static int32_t g_failed;
+static int32_t g_lastPassed;
 
-static void OnRenderEvent(int eventId)
+/* Returns what is wrong with the event, or NULL when its checks pass. */
+static const char *check(int eventId)
 {
     if (eventId == EVENT_GEN_REACTIVE)
     {
         if (!g_context.created)
-            fail("reactive mask without context");
-        else if (!g_reactive.colorOpaqueOnly || !g_reactive.colorPreUpscale || !g_reactive.outReactive)
-            fail("reactive mask with a null texture");
+            return "reactive mask without context";
+        if (!g_reactive.colorOpaqueOnly || !g_reactive.colorPreUpscale || !g_reactive.outReactive)
+            return "reactive mask with a null texture";
+        return NULL;
     }
-    else if (eventId == EVENT_DISPATCH)
+    if (eventId == EVENT_DISPATCH)
     {
         const ExecuteParam *p = &g_execute;
         if (!g_context.created)
-            fail("dispatch without context");
-        else if (!p->color || !p->depth || !p->output)
-            fail("dispatch with a null color, depth or output texture");
-        else if (p->renderSize[0] == 0 || p->renderSize[1] == 0 ||
-                 p->renderSize[0] > g_context.displaySize[0] || p->renderSize[1] > g_context.displaySize[1])
-            fail("dispatch with a render size that is zero or larger than the display size");
+            return "dispatch without context";
+        if (!p->color || !p->depth || !p->output)
+            return "dispatch with a null color, depth or output texture";
+        if (p->renderSize[0] == 0 || p->renderSize[1] == 0 ||
+            p->renderSize[0] > g_context.displaySize[0] || p->renderSize[1] > g_context.displaySize[1])
+            return "dispatch with a render size that is zero or larger than the display size";
+        return NULL;
     }
-    else
+    return "unknown render event";
+}
+
+static void OnRenderEvent(int eventId)
+{
+    const char *error = check(eventId);
+    if (error)
     {
-        fail("unknown render event");
+        g_failed++;
+        fprintf(stderr, "FSR2 stand-in: %s\n", error);
+        return;
     }
+    g_passed[eventId]++;
+    g_lastPassed = eventId;
+}
+
+/* Stand-in only, not an export of the real plug-in: writes the reactive-mask events that passed,
+   the dispatches that passed, the events that failed and the id of the last one that passed. */
+EXPORT void FSR2StandInGetEventCounts(int32_t *counts)
+{
+    counts[0] = g_passed[EVENT_GEN_REACTIVE];
+    counts[1] = g_passed[EVENT_DISPATCH];
+    counts[2] = g_failed;
+    counts[3] = g_lastPassed;
 }
 
 EXPORT void *FSR2GetRenderEventFunc(void)
