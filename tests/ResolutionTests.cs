@@ -15,17 +15,9 @@ namespace LethalGraphics.Tests
     {
         private static string OutputName(Camera camera) => ((RenderTexture)HDCamera.GetOrCreate(camera).postProcessOutput).name;
 
+        // Native stand-in: reactive-mask events and dispatches that passed, events that failed, last passed.
         [DllImport("FSR2UnityPlugin")]
         private static extern void FSR2StandInGetEventCounts([Out] int[] counts);
-
-        // Reactive-mask events and dispatches that passed the native stand-in's checks, failed
-        // events, and the last event that passed.
-        private static int[] NativeEventCounts()
-        {
-            int[] counts = new int[4];
-            FSR2StandInGetEventCounts(counts);
-            return counts;
-        }
 
         [Fact]
         public void AntiAliasingFollowsConfigOnThePrimaryCamera()
@@ -108,9 +100,11 @@ namespace LethalGraphics.Tests
             Set(ModConfig.Upscaler, UpscalerMode.FSR2);
             Assert.Equal(ModConfig.ExposureCompensation.Value + ModConfig.FSR2ExposureCompensation.Value, VolumeComponent<ColorAdjustments>().postExposure.value, 5);
             GameHost.RunFrames(1);
-            int[] before = NativeEventCounts();
+            int[] before = new int[4], after = new int[4];
+            FSR2StandInGetEventCounts(before);
             GameHost.RunFrames(1);
-            Assert.Equal(new[] { before[0] + 1, before[1] + 1, before[2], 1 }, NativeEventCounts());
+            FSR2StandInGetEventCounts(after);
+            Assert.Equal(new[] { before[0] + 1, before[1] + 1, before[2], 1 }, after);
 
             FSR2State state = FSR2Runtime.GetState();
             Assert.True(state.Initialized);

@@ -59,47 +59,44 @@ static ExecuteParam g_execute;
 static uint32_t g_jitterIndex;
 
 /* Render events that passed their checks, by event id, those that failed, and the last id that passed. */
-static int32_t g_passed[3];
-static int32_t g_failed;
-static int32_t g_lastPassed;
+static int32_t g_passed[3], g_failed, g_lastPassed;
 
-/* Returns what is wrong with the event, or NULL when its checks pass. */
-static const char *check(int eventId)
+static void fail(const char *what)
 {
-    if (eventId == EVENT_GEN_REACTIVE)
-    {
-        if (!g_context.created)
-            return "reactive mask without context";
-        if (!g_reactive.colorOpaqueOnly || !g_reactive.colorPreUpscale || !g_reactive.outReactive)
-            return "reactive mask with a null texture";
-        return NULL;
-    }
-    if (eventId == EVENT_DISPATCH)
-    {
-        const ExecuteParam *p = &g_execute;
-        if (!g_context.created)
-            return "dispatch without context";
-        if (!p->color || !p->depth || !p->output)
-            return "dispatch with a null color, depth or output texture";
-        if (p->renderSize[0] == 0 || p->renderSize[1] == 0 ||
-            p->renderSize[0] > g_context.displaySize[0] || p->renderSize[1] > g_context.displaySize[1])
-            return "dispatch with a render size that is zero or larger than the display size";
-        return NULL;
-    }
-    return "unknown render event";
+    g_failed++;
+    fprintf(stderr, "FSR2 stand-in: %s\n", what);
 }
 
 static void OnRenderEvent(int eventId)
 {
-    const char *error = check(eventId);
-    if (error)
+    int32_t failed = g_failed;
+    if (eventId == EVENT_GEN_REACTIVE)
     {
-        g_failed++;
-        fprintf(stderr, "FSR2 stand-in: %s\n", error);
-        return;
+        if (!g_context.created)
+            fail("reactive mask without context");
+        else if (!g_reactive.colorOpaqueOnly || !g_reactive.colorPreUpscale || !g_reactive.outReactive)
+            fail("reactive mask with a null texture");
     }
-    g_passed[eventId]++;
-    g_lastPassed = eventId;
+    else if (eventId == EVENT_DISPATCH)
+    {
+        const ExecuteParam *p = &g_execute;
+        if (!g_context.created)
+            fail("dispatch without context");
+        else if (!p->color || !p->depth || !p->output)
+            fail("dispatch with a null color, depth or output texture");
+        else if (p->renderSize[0] == 0 || p->renderSize[1] == 0 ||
+                 p->renderSize[0] > g_context.displaySize[0] || p->renderSize[1] > g_context.displaySize[1])
+            fail("dispatch with a render size that is zero or larger than the display size");
+    }
+    else
+    {
+        fail("unknown render event");
+    }
+    if (g_failed == failed)
+    {
+        g_passed[eventId]++;
+        g_lastPassed = eventId;
+    }
 }
 
 /* Stand-in only, not an export of the real plug-in: writes the reactive-mask events that passed,
