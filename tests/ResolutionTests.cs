@@ -79,6 +79,17 @@ namespace LethalGraphics.Tests
             Assert.Same(scaled, round.HUD.playerScreenTexture.texture);
             GameHost.RunFrames(1);
             Assert.Same(scaled, round.Player.gameplayCamera.targetTexture);
+
+            // A new scale sizes a new texture; native mode goes back to the camera's own target.
+            Set(ModConfig.ResolutionScale, 2.0f);
+            GameHost.RunFrames(1);
+            Assert.Equal(3840, round.Player.gameplayCamera.targetTexture.width);
+            Assert.Same(round.Player.gameplayCamera.targetTexture, round.HUD.playerScreenTexture.texture);
+            Set(ModConfig.UseNativeResolution, true);
+            GameHost.RunFrames(1);
+            Assert.Equal("PlayerScreen", round.Player.gameplayCamera.targetTexture.name);
+            Assert.Equal(1920, round.Player.gameplayCamera.targetTexture.width);
+            Assert.Same(round.Player.gameplayCamera.targetTexture, round.HUD.playerScreenTexture.texture);
         }
 
         [Fact]

@@ -14,6 +14,8 @@ namespace LethalGraphics.Upscaling
     public static class ResolutionManager
     {
         private static readonly HashSet<int> _configuredCameras = new();
+        // The target each camera had before it was pointed at the scaled texture.
+        private static readonly Dictionary<int, RenderTexture> _ownTargets = new();
         private static RenderTexture _scaledTarget;
         private static int _scaledWidth;
         private static int _scaledHeight;
@@ -124,6 +126,16 @@ namespace LethalGraphics.Upscaling
 
         private static void ApplyResolutionScale(Camera camera)
         {
+            // A camera that renders into the scaled texture goes back to its own target first, so
+            // that native mode, scale 1 and a new scale or screen size start from it. The texture
+            // is recognised by its name.
+            if (camera.targetTexture != null &&
+                camera.targetTexture.name == "LethalLightning_ScaledRT")
+            {
+                camera.targetTexture = _ownTargets[camera.GetInstanceID()];
+                AssignPlayerScreenTexture(camera.targetTexture);
+            }
+
             // Native mode frees any supersampled texture first, so it does not stay allocated, and
             // then resizes the camera's own target.
             if (ModConfig.UseNativeResolution.Value)
@@ -137,13 +149,6 @@ namespace LethalGraphics.Upscaling
 
             // A camera without a target texture is not scaled.
             if (target == null)
-            {
-                return;
-            }
-
-            // Once the camera renders into the scaled texture, later frames stop here. The texture
-            // is recognised by its name.
-            if (target.name == "LethalLightning_ScaledRT")
             {
                 return;
             }
@@ -164,6 +169,8 @@ namespace LethalGraphics.Upscaling
 
             int height =
                 Mathf.Max(1, Mathf.RoundToInt(Screen.height * scale));
+
+            _ownTargets[camera.GetInstanceID()] = target;
 
             // Reuse the texture while the computed size is unchanged.
             if (_scaledTarget != null &&

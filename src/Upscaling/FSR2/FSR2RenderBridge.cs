@@ -74,8 +74,7 @@ namespace LethalGraphics.Upscaling.FSR2
         // Set via CaptureColorOpaqueOnly before FSR2 runs.
         private static TextureHandle _capturedColorOpaqueOnly = TextureHandle.nullHandle;
         /// <summary>
-        /// Once set, later frames keep using the stored handle for the reactive mask until it is
-        /// replaced.
+        /// A handle belongs to the graph it was captured in, so Replace uses each capture once.
         /// </summary>
         private static bool _colorOpaqueOnlyCaptured;
 
@@ -601,6 +600,7 @@ namespace LethalGraphics.Upscaling.FSR2
 
                 // For reactive mask
                 bool hasReactiveMask = _colorOpaqueOnlyCaptured && _capturedColorOpaqueOnly.IsValid();
+                _colorOpaqueOnlyCaptured = false;
                 TextureHandle reactiveMask = TextureHandle.nullHandle;
                 if (hasReactiveMask)
                 {
