@@ -1,8 +1,8 @@
 using System;
+using LethalGraphics.Configuration;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
-using GFXConfig = LethalGraphics.Configuration.ModConfig;
 
 namespace LethalGraphics.Upscaling.FSR2
 {
@@ -19,7 +19,7 @@ namespace LethalGraphics.Upscaling.FSR2
         private static bool _renderEventFuncFetched = false;
         private static IntPtr _renderEventFunc = IntPtr.Zero;
 
-        private static bool DebugLogging => GFXConfig.UpscalerDebug != null && GFXConfig.UpscalerDebug.Value;
+        private static bool DebugLogging => ModConfig.UpscalerDebug != null && ModConfig.UpscalerDebug.Value;
 
         public static IntPtr GetRenderEventFunc()
         {
@@ -337,8 +337,8 @@ namespace LethalGraphics.Upscaling.FSR2
                 Output = outputPtr,
                 MotionVectorScale = new float[] { -renderWidth, renderHeight },
                 RenderSize = new uint[] { (uint)renderWidth, (uint)renderHeight },
-                EnableSharpening = GFXConfig.UpscalerSharpness != null && GFXConfig.UpscalerSharpness.Value > 0.0f,
-                Sharpness = GFXConfig.UpscalerSharpness != null ? Mathf.Clamp01(GFXConfig.UpscalerSharpness.Value) : 0.0f,
+                EnableSharpening = ModConfig.UpscalerSharpness != null && ModConfig.UpscalerSharpness.Value > 0.0f,
+                Sharpness = ModConfig.UpscalerSharpness != null ? Mathf.Clamp01(ModConfig.UpscalerSharpness.Value) : 0.0f,
                 FrameTimeDeltaInSec = Mathf.Max(deltaTime, 0.0001f),
                 CameraNear = cameraNear,
                 CameraFar = cameraFar,
