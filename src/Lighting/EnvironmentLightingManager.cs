@@ -18,7 +18,7 @@ namespace LethalGraphics.Lighting
 
         public static void Update()
         {
-            if (!LethalGraphics.Configuration.ModConfig.EnableWeatherLighting.Value)
+            if (!ModConfig.EnableWeatherLighting.Value)
             {
                 return;
             }
@@ -57,41 +57,41 @@ namespace LethalGraphics.Lighting
             // configured fog anisotropy.
             float exposure = 0.0f;
             float shadow = 0.0f;
-            float fogAniso = LethalGraphics.Configuration.ModConfig.VolumetricFogAnisotropy.Value;
+            float fogAniso = ModConfig.VolumetricFogAnisotropy.Value;
             float wetness = 0.0f;
 
             switch (weather)
             {
                 case LevelWeatherType.Rainy:
-                    exposure = LethalGraphics.Configuration.ModConfig.RainExposureOffset.Value;
+                    exposure = ModConfig.RainExposureOffset.Value;
                     shadow = -0.4f;
                     fogAniso = 0.55f;
                     wetness = 0.7f;
                     break;
                 case LevelWeatherType.Stormy:
-                    exposure = LethalGraphics.Configuration.ModConfig.StormExposureOffset.Value;
+                    exposure = ModConfig.StormExposureOffset.Value;
                     shadow = -0.7f;
                     fogAniso = 0.45f;
                     wetness = 1.0f;
                     break;
                 case LevelWeatherType.Foggy:
-                    exposure = LethalGraphics.Configuration.ModConfig.FoggyExposureOffset.Value;
+                    exposure = ModConfig.FoggyExposureOffset.Value;
                     shadow = -0.8f;
                     fogAniso = 0.35f;
                     break;
                 case LevelWeatherType.DustClouds:
-                    exposure = LethalGraphics.Configuration.ModConfig.DustExposureOffset.Value;
+                    exposure = ModConfig.DustExposureOffset.Value;
                     shadow = -0.6f;
                     fogAniso = 0.4f;
                     break;
                 case LevelWeatherType.Flooded:
-                    exposure = LethalGraphics.Configuration.ModConfig.FloodedExposureOffset.Value;
+                    exposure = ModConfig.FloodedExposureOffset.Value;
                     shadow = -0.25f;
                     fogAniso = 0.5f;
                     wetness = 1.0f;
                     break;
                 case LevelWeatherType.Eclipsed:
-                    exposure = LethalGraphics.Configuration.ModConfig.EclipsedExposureOffset.Value;
+                    exposure = ModConfig.EclipsedExposureOffset.Value;
                     shadow = -1.2f;
                     fogAniso = 0.45f;
                     break;
@@ -100,7 +100,7 @@ namespace LethalGraphics.Lighting
             LightingManager.Instance?.ApplyEnvironmentSettings(exposure, shadow, fogAniso);
             LightingManager.Instance?.ApplyWetness(wetness);
 
-            if (LethalGraphics.Configuration.ModConfig.Debug.Value)
+            if (ModConfig.Debug.Value)
             {
                 Plugin.Log.LogInfo($"Environment lighting updated for {levelName} with weather {weather}.");
             }

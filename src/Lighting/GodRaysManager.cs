@@ -11,7 +11,7 @@ namespace LethalGraphics.Lighting
     {
         public static void Apply()
         {
-            if (!LethalGraphics.Configuration.ModConfig.EnableGodRays.Value)
+            if (!ModConfig.EnableGodRays.Value)
             {
                 return;
             }
@@ -55,11 +55,11 @@ namespace LethalGraphics.Lighting
 
                 // Overwritten on each call without saving the old value, so turning the option off
                 // later does not restore it.
-                hd.volumetricDimmer = LethalGraphics.Configuration.ModConfig.GodRaysIntensity.Value;
+                hd.volumetricDimmer = ModConfig.GodRaysIntensity.Value;
                 count++;
             }
 
-            if (LethalGraphics.Configuration.ModConfig.Debug.Value)
+            if (ModConfig.Debug.Value)
             {
                 Plugin.Log.LogInfo($"God rays applied to {count} light(s).");
             }

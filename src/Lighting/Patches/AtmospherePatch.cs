@@ -1,15 +1,16 @@
+using GameNetcodeStuff;
+using HarmonyLib;
 using UnityEngine;
 using UnityEngine.Rendering.HighDefinition;
-using LethalGraphics.Lighting;
 using LethalGraphics.Configuration;
 
 namespace LethalGraphics.Lighting.Patches
 {
-    [HarmonyLib.HarmonyPatch]
+    [HarmonyPatch]
     public static class AtmospherePatch
     {
-        [HarmonyLib.HarmonyPostfix]
-        [HarmonyLib.HarmonyPatch(typeof(StartOfRound), "Start")]
+        [HarmonyPostfix]
+        [HarmonyPatch(typeof(StartOfRound), "Start")]
         private static void Postfix_StartOfRoundStart()
         {
             // Reactivation is needed because the main menu deactivates the persistent manager.
@@ -21,8 +22,8 @@ namespace LethalGraphics.Lighting.Patches
             GodRaysManager.Apply();
         }
 
-        [HarmonyLib.HarmonyPostfix]
-        [HarmonyLib.HarmonyPatch(typeof(MenuManager), "Awake")]
+        [HarmonyPostfix]
+        [HarmonyPatch(typeof(MenuManager), "Awake")]
         private static void Postfix_MenuManagerAwake()
         {
             if (LightingManager.Instance != null)
@@ -34,8 +35,8 @@ namespace LethalGraphics.Lighting.Patches
             }
         }
 
-        [HarmonyLib.HarmonyPostfix]
-        [HarmonyLib.HarmonyPatch(typeof(HUDManager), "Start")]
+        [HarmonyPostfix]
+        [HarmonyPatch(typeof(HUDManager), "Start")]
         private static void Postfix_HUDManagerStart(HUDManager __instance)
         {
             if (ModConfig.FixUiColors.Value && __instance.UICamera != null)
@@ -58,9 +59,9 @@ namespace LethalGraphics.Lighting.Patches
             }
         }
 
-        [HarmonyLib.HarmonyPostfix]
-        [HarmonyLib.HarmonyPatch(typeof(GameNetcodeStuff.PlayerControllerB), "SetNightVisionEnabled")]
-        private static void Postfix_SetNightVisionEnabled(GameNetcodeStuff.PlayerControllerB __instance)
+        [HarmonyPostfix]
+        [HarmonyPatch(typeof(PlayerControllerB), "SetNightVisionEnabled")]
+        private static void Postfix_SetNightVisionEnabled(PlayerControllerB __instance)
         {
             if (!ModConfig.TuneNightVision.Value) return;
             if (__instance.nightVision == null) return;
@@ -72,9 +73,9 @@ namespace LethalGraphics.Lighting.Patches
             __instance.nightVision.range = ModConfig.NightVisionRange.Value;
         }
 
-        [HarmonyLib.HarmonyPostfix]
-        [HarmonyLib.HarmonyPatch(typeof(GameNetcodeStuff.PlayerControllerB), "Update")]
-        private static void Postfix_PlayerUpdate(GameNetcodeStuff.PlayerControllerB __instance)
+        [HarmonyPostfix]
+        [HarmonyPatch(typeof(PlayerControllerB), "Update")]
+        private static void Postfix_PlayerUpdate(PlayerControllerB __instance)
         {
             // Only the locally owned, controlled player is affected, so the visor and resolution
             // changes touch only the local camera.

@@ -707,7 +707,7 @@ namespace LethalGraphics.Upscaling.FSR2
                     {
                         Plugin.Log.LogInfo(
                             $"FSR2 Execute pass: color={data.RenderWidth}x{data.RenderHeight}, output={data.DisplayWidth}x{data.DisplayHeight}, " +
-                            $"DRS.scale={UnityEngine.Rendering.DynamicResolutionHandler.instance.GetCurrentScale():F3}, " +
+                            $"DRS.scale={DynamicResolutionHandler.instance.GetCurrentScale():F3}, " +
                             $"reactiveMask={reactive != null}, " +
                             $"JitterX={data.JitterX:F4}, JitterY={data.JitterY:F4}");
                     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using HarmonyLib;
 using LethalGraphics.Configuration;
+using LethalGraphics.Core;
 using UnityEngine.Experimental.Rendering.RenderGraphModule;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
@@ -123,8 +124,7 @@ namespace LethalGraphics.Upscaling.FSR2
                 return true;
             }
 
-            if (!LethalGraphics.Core.CameraIdentity
-                .IsPrimaryViewCamera(hdCamera.camera))
+            if (!CameraIdentity.IsPrimaryViewCamera(hdCamera.camera))
             {
                 if (ModConfig.Debug.Value &&
                     _loggedOtherCameras.Add(hdCamera.camera.name))

@@ -1,5 +1,6 @@
 using System.Reflection;
 using HarmonyLib;
+using LethalGraphics.Core;
 using UnityEngine;
 using UnityEngine.Experimental.Rendering.RenderGraphModule;
 using UnityEngine.Rendering;
@@ -104,8 +105,7 @@ namespace LethalGraphics.Upscaling.FSR2
                 return;
             }
 
-            if (!LethalGraphics.Core.CameraIdentity
-                .IsPrimaryViewCamera(hdCamera.camera))
+            if (!CameraIdentity.IsPrimaryViewCamera(hdCamera.camera))
             {
                 return;
             }
