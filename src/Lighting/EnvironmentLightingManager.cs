@@ -56,7 +56,7 @@ namespace LethalGraphics.Lighting
             // Weather not listed below, such as clear skies, gets zero offsets, no wetness and the
             // configured fog anisotropy.
             float exposure = 0.0f;
-            float shadow = 0.0f;
+            float saturation = 0.0f;
             float fogAniso = ModConfig.VolumetricFogAnisotropy.Value;
             float wetness = 0.0f;
 
@@ -64,40 +64,40 @@ namespace LethalGraphics.Lighting
             {
                 case LevelWeatherType.Rainy:
                     exposure = ModConfig.RainExposureOffset.Value;
-                    shadow = -0.4f;
+                    saturation = -0.4f;
                     fogAniso = 0.55f;
                     wetness = 0.7f;
                     break;
                 case LevelWeatherType.Stormy:
                     exposure = ModConfig.StormExposureOffset.Value;
-                    shadow = -0.7f;
+                    saturation = -0.7f;
                     fogAniso = 0.45f;
                     wetness = 1.0f;
                     break;
                 case LevelWeatherType.Foggy:
                     exposure = ModConfig.FoggyExposureOffset.Value;
-                    shadow = -0.8f;
+                    saturation = -0.8f;
                     fogAniso = 0.35f;
                     break;
                 case LevelWeatherType.DustClouds:
                     exposure = ModConfig.DustExposureOffset.Value;
-                    shadow = -0.6f;
+                    saturation = -0.6f;
                     fogAniso = 0.4f;
                     break;
                 case LevelWeatherType.Flooded:
                     exposure = ModConfig.FloodedExposureOffset.Value;
-                    shadow = -0.25f;
+                    saturation = -0.25f;
                     fogAniso = 0.5f;
                     wetness = 1.0f;
                     break;
                 case LevelWeatherType.Eclipsed:
                     exposure = ModConfig.EclipsedExposureOffset.Value;
-                    shadow = -1.2f;
+                    saturation = -1.2f;
                     fogAniso = 0.45f;
                     break;
             }
 
-            LightingManager.Instance?.ApplyEnvironmentSettings(exposure, shadow, fogAniso);
+            LightingManager.Instance?.ApplyEnvironmentSettings(exposure, saturation, fogAniso);
             LightingManager.Instance?.ApplyWetness(wetness);
 
             if (ModConfig.Debug.Value)
