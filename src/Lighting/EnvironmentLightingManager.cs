@@ -12,7 +12,7 @@ namespace LethalGraphics.Lighting
         /// Sentinel that matches no real weather, so the first update after a level loads always
         /// applies settings.
         /// </summary>
-        private static LevelWeatherType _lastWeather = unchecked((LevelWeatherType)(-999));
+        private static LevelWeatherType _lastWeather = (LevelWeatherType)(-999);
         private static float _nextUpdate;
         private static string _lastLevelName;
 

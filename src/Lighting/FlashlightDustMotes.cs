@@ -49,7 +49,7 @@ namespace LethalGraphics.Lighting
             _light = item.flashlightBulb;
             _material = CreateParticleMaterial();
 
-            _particles = base.gameObject.AddComponent<ParticleSystem>();
+            _particles = gameObject.AddComponent<ParticleSystem>();
 
             ParticleSystem.MainModule main = _particles.main;
             main.loop = true;
@@ -89,7 +89,7 @@ namespace LethalGraphics.Lighting
             renderer.receiveShadows = false;
 
             // Starts hidden unless the item is already in use.
-            base.gameObject.SetActive(item.isBeingUsed);
+            gameObject.SetActive(item.isBeingUsed);
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace LethalGraphics.Lighting
                               && _light != null
                               && _light.enabled;
 
-            base.gameObject.SetActive(shouldShow);
+            gameObject.SetActive(shouldShow);
 
             if (_particles == null)
             {

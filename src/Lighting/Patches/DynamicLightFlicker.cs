@@ -36,8 +36,8 @@ public sealed class DynamicLightFlicker : MonoBehaviour
         }
 
         float t = Time.time * ModConfig.LightFlickerSpeed.Value + _seed;
-        float noise = (Mathf.PerlinNoise(t, _seed) * 2.0f - 1.0f);
-        float micro = (Mathf.PerlinNoise(t * 7.5f, _seed + 31.7f) * 2.0f - 1.0f);
+        float noise = Mathf.PerlinNoise(t, _seed) * 2.0f - 1.0f;
+        float micro = Mathf.PerlinNoise(t * 7.5f, _seed + 31.7f) * 2.0f - 1.0f;
         // Both noises lie in -1..1, so an amount of 0.1 and a micro amount of 0.05 keep the
         // multiplier within 0.85..1.15.
         float intensityMultiplier = 1.0f + noise * ModConfig.LightFlickerAmount.Value + micro * ModConfig.LightFlickerMicroAmount.Value;

@@ -1,6 +1,5 @@
 using LethalGraphics.Configuration;
 
-// ReSharper disable once CheckNamespace
 namespace LethalGraphics.Upscaling.FSR2
 {
     /// <summary>

@@ -93,9 +93,7 @@ namespace LethalGraphics.Upscaling.FSR2
                 return;
             }
 
-            object raw = __args[8];
-
-            if (raw is not HDCamera hdCamera)
+            if (__args[8] is not HDCamera hdCamera)
             {
                 return;
             }
