@@ -328,7 +328,7 @@ namespace LethalGraphics.Upscaling.FSR2
         /// every frame where HDRP leaves the flag set. If the field is missing, this always returns
         /// false and HDRP never triggers a reset.
         /// </summary>
-        private static bool TryConsumeHdrpResetSignal(HDCamera hdCamera)
+        private static bool ReadHdrpResetSignal(HDCamera hdCamera)
         {
             if (!_resetFieldInitialized)
             {
@@ -586,7 +586,7 @@ namespace LethalGraphics.Upscaling.FSR2
                 FSR2Runtime.NotifyCamera(hdCamera);
 
                 // Propagate HDRP's history reset to FSR2
-                if (TryConsumeHdrpResetSignal(hdCamera))
+                if (ReadHdrpResetSignal(hdCamera))
                 {
                     FSR2Runtime.RequestReset();
                 }
